@@ -17,7 +17,7 @@ namespace Obritix.MAXState
     {
         private const int cTimeout = 10 * 1000;
         private static readonly ILog Logger = LogManager.GetLogger(typeof(ConnectionDetector).Name);
-        private static readonly Uri cCheckAccessUri = new Uri(@"http://www.melrilin.ru");
+        private static readonly Uri cCheckAccessUri = new Uri(Properties.Settings.Default.CheckAccessUri);
         private HtmlPage _page;
 
         /// <summary />

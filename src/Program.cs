@@ -166,9 +166,11 @@ namespace Obritix.MAXState
             }
             var configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
             // The first user-settings section is encrypted with DPAPI on first run, so stored
-            // passwords are not kept as plain text.
+            // passwords are not kept as plain text. Mono has no DPAPI provider, cannot save a
+            // protected ClientSettingsSection and keeps user settings in another file, so the
+            // step is skipped there.
             var section = configuration.SectionGroups["userSettings"].Sections[0].SectionInformation;
-            if (!section.IsProtected)
+            if (!section.IsProtected && Type.GetType("Mono.Runtime") == null)
             {
                 Logger.Warn("Protect settings.");
                 section.ProtectSection("DataProtectionConfigurationProvider");

@@ -179,5 +179,41 @@ namespace Obritix.MAXState.Properties {
                 this["SaveStateLogDir"] = value;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://stat.maxnet.ru/cgi-bin/index.cgi")]
+        public string AccountServiceUri {
+            get {
+                return ((string)(this["AccountServiceUri"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://stat.maxnet.ru/cgi-bin/access.cgi")]
+        public string AccessServiceUri {
+            get {
+                return ((string)(this["AccessServiceUri"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://www.melrilin.ru")]
+        public string CheckAccessUri {
+            get {
+                return ((string)(this["CheckAccessUri"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://www.melrilin.ru/MAXState/publish.xml")]
+        public string UpdateServiceUri {
+            get {
+                return ((string)(this["UpdateServiceUri"]));
+            }
+        }
     }
 }

@@ -3,7 +3,6 @@ using System.Security;
 using log4net;
 
 using Obritix.MAXState.Services.BussinessObjects;
-using Obritix.MAXState.Services.Factories;
 
 namespace Obritix.MAXState.Services
 {

@@ -66,7 +66,7 @@ namespace Obritix.MAXState.Services
 
 		private static readonly ILog Logger = LogManager.GetLogger(typeof(AccountWebService).Name);
 
-		private static readonly Uri _uriIndex = new Uri("https://stat.maxnet.ru/cgi-bin/index.cgi");
+		private static readonly Uri _uriIndex = new Uri(Properties.Settings.Default.AccountServiceUri);
 
 		private uint _accountId;
 

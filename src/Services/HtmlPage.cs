@@ -169,6 +169,9 @@ namespace Obritix.MAXState.Services
 
             while ((read = stream.Read(buffer, 0, buffer.Length)) != 0)
                 ms.Write(buffer, 0, read);
+            // Closing the response stream hands the connection back; unclosed responses use up
+            // the two connections allowed per host and later requests time out.
+            stream.Close();
             ms.Position = 0;
 
             return ms;

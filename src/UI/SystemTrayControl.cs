@@ -18,8 +18,8 @@ namespace Obritix.MAXState.UI
         /// These three arrays are indexed by casting the AccessState or ConnectionState value to
         /// int, so their order must match the enum order and each needs one entry per member.
         /// </summary>
-        private static readonly string[] _accessStateText = new[] { Properties.Resources.sAccessUndefined, Properties.Resources.sAccessEnabled, Properties.Resources.sAccessDisabled, Properties.Resources.sAccesssEnabling, Properties.Resources.sAccesssDisabling };
-        private static readonly string[] _connectionStateStateText = new[] { Properties.Resources.sConnStateUndefined, Properties.Resources.sConStateConnected, Properties.Resources.sConnStateDisconnected, Properties.Resources.sConnStateConnecting, Properties.Resources.sConnStateDisconnecting };
+        internal static readonly string[] _accessStateText = new[] { Properties.Resources.sAccessUndefined, Properties.Resources.sAccessEnabled, Properties.Resources.sAccessDisabled, Properties.Resources.sAccesssEnabling, Properties.Resources.sAccesssDisabling };
+        internal static readonly string[] _connectionStateStateText = new[] { Properties.Resources.sConnStateUndefined, Properties.Resources.sConStateConnected, Properties.Resources.sConnStateDisconnected, Properties.Resources.sConnStateConnecting, Properties.Resources.sConnStateDisconnecting };
         /// <summary>
         /// Enabling and Disabling share the same transition icon.
         /// </summary>

@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Obritix.MAXState;
+using Obritix.MAXState.Services;
+using Obritix.MAXState.Services.BussinessObjects;
+using Xunit;
+
+namespace MAXState.Tests
+{
+    /// <summary>Jobs 2, 3 and 4 through StateManager with the real providers, as Program joins them.</summary>
+    public class ServiceTests : IDisposable
+    {
+        private StateManager _manager;
+
+        public ServiceTests()
+        {
+            Stand.Reset();
+            _manager = Stand.NewManager();
+        }
+
+        public void Dispose()
+        {
+            _manager.Disconnect();
+            Stand.Reset();
+        }
+
+        private void Connect(string accountPassword = "secret1", string accessPassword = "access1", uint period = 600)
+        {
+            _manager.Connect(1001, Stand.Secure(accountPassword), Stand.Secure(accessPassword), period);
+        }
+
+        [Fact]
+        public void Connect_ReadsBalanceSubnetsAndTraffic()
+        {
+            Program.Config = Stand.Config();
+            Program.Manager = _manager;
+            Program.Connect(null);
+
+            var info = _manager.AccountInfo;
+            Assert.Equal(StateManager.ConnectionState.Connected, _manager.Connection);
+            Assert.Equal(1001u, info.Account.Id);
+            Assert.Equal(150.25, info.Balance.Current);
+            Assert.Equal(new[] { "NET-1001", "NET-1001-B" }, info.Direct.Select(s => s.Name));
+            var net = info.GetSubnetByName("NET-1001");
+            Assert.True(net.Enabled);
+            Assert.Equal(new[] { "127.0.0.0/255.0.0.0", "10.20.0.0/255.255.255.0" }, net.AddressList.Select(a => a.IP + "/" + a.Mask));
+            Assert.Equal(130.5, net.InternalTraffic, 2);
+            Assert.Equal(306.0, net.ExternalTraffic, 2);
+            Assert.Equal(55.1, net.OutgoingTraffic, 2);
+            Assert.Equal(double.MinValue, net.TotalTraffic);
+            var blocked = info.GetSubnetByName("NET-1001-B");
+            Assert.False(blocked.Enabled);
+            Assert.Equal(42.0, blocked.TotalTraffic, 2);
+            Assert.Equal(double.MinValue, blocked.OutgoingTraffic);
+            Assert.NotEqual("", _manager.Session.Id);
+            Assert.True(_manager.Session.Expires > DateTime.Now);
+        }
+
+        [Fact]
+        public void Connect_WrongPasswords_FailWithThePageReason()
+        {
+            var account = Assert.Throws<MAXStateException>(() => Connect(accountPassword: "wrong"));
+            Assert.Contains("Неверный номер договора или пароль", account.Message);
+            _manager.Disconnect();
+            var access = Assert.Throws<MAXStateException>(() => Connect(accessPassword: "wrong"));
+            Assert.Contains("Неверный пароль", access.Message);
+        }
+
+        [Fact]
+        public void Connect_AccountWithoutSubnets_ReadsNegativeBalance()
+        {
+            _manager.Connect(2002, Stand.Secure("secret2"), Stand.Secure("access1"), 600);
+            Assert.Equal(-12.5, _manager.AccountInfo.Balance.Current);
+            Assert.Empty(_manager.AccountInfo.Direct);
+            Assert.False(_manager.CanControlAccess);
+        }
+
+        [Fact]
+        public void SavedSession_IsReused_AndAnExpiredOneLogsInAgain()
+        {
+            Connect();
+            var saved = _manager.Session;
+            _manager.Disconnect();
+
+            _manager = Stand.NewManager(saved);
+            Connect();
+            Assert.Equal(150.25, _manager.AccountInfo.Balance.Current);
+            _manager.Disconnect();
+
+            // The server no longer knows this session: the page says so and the service logs in again.
+            _manager = Stand.NewManager(new SessionObject("unknown", DateTime.Now.AddHours(1)));
+            Connect();
+            Assert.Equal(StateManager.ConnectionState.Connected, _manager.Connection);
+            Assert.NotEqual("unknown", _manager.Session.Id);
+        }
+
+        [Fact]
+        public void ControlAccess_PassesThroughTheChangeToTheNewState()
+        {
+            Connect();
+            Assert.Equal(IPAddress.Loopback, _manager.AccessIP);
+            Assert.Equal("NET-1001", _manager.AccessSubnet.Name);
+            Assert.Equal(StateManager.AccessState.Enabled, _manager.State);
+
+            var states = new List<StateManager.AccessState>();
+            _manager.PropertyChanged += (s, e) => { if (e.PropertyName == "State") lock (states) states.Add(_manager.State); };
+            _manager.ControlAccess(false);
+            Assert.Equal(StateManager.AccessState.Disabled, _manager.State);
+            Assert.Equal("false", (string)Stand.Subnet("NET-1001").Attribute("access"));
+            _manager.ControlAccess(true);
+            Assert.Equal(StateManager.AccessState.Enabled, _manager.State);
+            lock (states)
+                Assert.Equal(new[] { StateManager.AccessState.Disabling, StateManager.AccessState.Disabled, StateManager.AccessState.Enabling, StateManager.AccessState.Enabled },
+                    states.Distinct().ToArray());
+        }
+
+        [Fact]
+        public void RefreshThread_RereadsEachPeriod()
+        {
+            var refreshed = 0;
+            _manager.PropertyChanged += (s, e) => { if (e.PropertyName == "Refresh") Interlocked.Increment(ref refreshed); };
+            Connect(period: 1);
+            Stand.Stub.Data.Element("Account").SetAttributeValue("balance", "99.00");
+            Assert.True(Stand.Until(() => refreshed >= 2, 10000));
+            Assert.Equal(99.0, _manager.AccountInfo.Balance.Current);
+        }
+
+        [Fact]
+        public void FailedRefresh_DisconnectsAndReconnects()
+        {
+            Stand.Stub.Data.SetAttributeValue("sessionSeconds", 1);
+            Connect();
+            var first = _manager.Session.Id;
+            Stand.Stub.Data.SetAttributeValue("sessionSeconds", 1800);
+            Thread.Sleep(1500);
+            var states = new List<StateManager.ConnectionState>();
+            _manager.PropertyChanged += (s, e) => { if (e.PropertyName == "Connection") lock (states) states.Add(_manager.Connection); };
+            _manager.Refresh();
+            Assert.True(Stand.Until(() => _manager.Connection == StateManager.ConnectionState.Connected && _manager.Session.Id != first));
+            lock (states)
+                Assert.Contains(StateManager.ConnectionState.Disconnected, states);
+            Assert.Equal(150.25, _manager.AccountInfo.Balance.Current);
+        }
+    }
+}
