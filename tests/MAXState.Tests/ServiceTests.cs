@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -10,7 +11,7 @@ using Xunit;
 
 namespace MAXState.Tests
 {
-    /// <summary>Jobs 2, 3 and 4 through StateManager with the real providers, as Program joins them.</summary>
+    /// <summary>Jobs 2, 3, 4 and 5 through StateManager with the real providers, as Program joins them.</summary>
     public class ServiceTests : IDisposable
     {
         private StateManager _manager;
@@ -143,6 +144,27 @@ namespace MAXState.Tests
             lock (states)
                 Assert.Contains(StateManager.ConnectionState.Disconnected, states);
             Assert.Equal(150.25, _manager.AccountInfo.Balance.Current);
+        }
+
+        [Fact]
+        public void StateLog_AppendsALinePerSubnet_WithTheHeaderOnlyInANewFile()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "MAXState-" + Guid.NewGuid().ToString("N"));
+            var file = Path.Combine(dir, string.Format("#1001-MAXState-{0:yyyy-MM}.stat", DateTime.Now));
+            _manager.ControlSaveState(false, dir);
+            Connect();
+            Assert.False(File.Exists(file));
+
+            _manager.ControlSaveState(true, dir);
+            _manager.Refresh();
+            _manager.Refresh();
+            var lines = File.ReadAllLines(file);
+            Assert.Equal(5, lines.Length);
+            Assert.Equal("Дата\tПодсеть\tВнутренний, МБ\tВнешний, МБ\tИсходящий, МБ", lines[0]);
+            // A total replaces internal traffic, and missing outgoing traffic is written as 0.
+            Assert.EndsWith(string.Format("\tNET-1001\t{0:F2}\t{1:F2}\t{2:F2}", 130.5, 306.0, 55.1), lines[1]);
+            Assert.EndsWith(string.Format("\tNET-1001-B\t{0:F2}\t{1:F2}\t{2:F2}", 42.0, 30.0, 0.0), lines[2]);
+            Directory.Delete(dir, true);
         }
     }
 }

@@ -65,17 +65,20 @@ namespace MAXState.Tests
             return new StateManager(new AccountServiceProvider(), new AccessServiceProvider(), session ?? new SessionObject("", DateTime.MinValue));
         }
 
-        /// <summary>The saved settings of account 1001, as the settings dialog leaves them.</summary>
+        /// <summary>The settings of account 1001, as the settings dialog leaves them (Mono's Reset only reloads).</summary>
         public static Settings Config(uint refreshPeriod = 600)
         {
             var config = new Settings();
-            config.Reset();
             config.AccountId = 1001;
             config.AccountPassword = "secret1";
             config.AccessPassword = "access1";
             config.SecondsRefreshPeriod = refreshPeriod;
             config.CallUpgrade = false;
             config.AutoUpdate = false;
+            config.ShowRefreshBalloon = false;
+            config.SaveStateLog = false;
+            config.StateFormTopMost = false;
+            config.SubnetName = "";
             return config;
         }
 

@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using Microsoft.Win32;
+using Obritix.MAXState;
+using Obritix.MAXState.Properties;
+using Obritix.MAXState.Services;
+using Obritix.MAXState.UI;
+using Xunit;
+
+namespace MAXState.Tests
+{
+    /// <summary>Job 8: AppUpdater with UpdateServiceProvider, as Main creates it, and UpdateForm.</summary>
+    public class UpdateTests : IDisposable
+    {
+        public UpdateTests()
+        {
+            Stand.Reset();
+        }
+
+        public void Dispose()
+        {
+            Stand.Reset();
+        }
+
+        [Fact]
+        public void NewerVersion_IsDownloadedToTemp_AndDeletedOnTheNextStart()
+        {
+            var updater = new AppUpdater(new UpdateServiceProvider(), new Version(1, 0, 0, 0));
+            Version available;
+            Assert.True(updater.IsAvailable(out available));
+            Assert.Equal(new Version(1, 1, 0, 0), available);
+
+            var started = false;
+            updater.SetupStarted += (s, e) => started = true;
+            try
+            {
+                updater.Update();
+            }
+            catch (MAXStateException)
+            {
+                // This machine may have nothing that runs the setup: the failure is reported.
+            }
+            var setup = Path.Combine(Path.GetTempPath(), "MAXStateSetup.msi");
+            Assert.True(started);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MAXStateSetup.msi")), File.ReadAllBytes(setup));
+            using (var key = Registry.CurrentUser.OpenSubKey(@"Software\MelriLin Systems\MAXState"))
+                Assert.Equal(setup, key.GetValue("UpdateFilePath"));
+
+            new AppUpdater(new UpdateServiceProvider(), new Version(1, 0, 0, 0));
+            Assert.False(File.Exists(setup));
+        }
+
+        [Fact]
+        public void CurrentVersion_NeedsNoUpdate_AndBadPublishInfoFails()
+        {
+            var updater = new AppUpdater(new UpdateServiceProvider(), new Version(1, 1, 0, 0));
+            Version available;
+            Assert.False(updater.IsAvailable(out available));
+
+            Stand.Stub.Data.Element("Publish").SetAttributeValue("version", "next");
+            Assert.Throws<MAXStateException>(() => updater.IsAvailable(out available));
+        }
+
+        [Fact]
+        public void UpdateForm_ReportsNoUpdateNeeded()
+        {
+            using (var form = new UpdateForm(new AppUpdater(new UpdateServiceProvider(), new Version(1, 1, 0, 0))))
+            {
+                form.Show();
+                Assert.True(Stand.Until(() => Stand.Text(form, "lbComment") == Resources.sUpdateUnnecessary));
+                Assert.Equal(Resources.sClose, Stand.Text(form, "btnCancel"));
+            }
+        }
+    }
+}
