@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Starts MAXState here: builds it, starts the stand-in server (MaxServer) with its sample data on
 # 127.0.0.1:${PORT:-8080}, points the built MAXState.exe.config's service addresses at it and runs
-# the program under Xvfb (with trayer as the system tray). Stop it with Ctrl+C.
+# the program under Xvfb (with trayer as the system tray), or on a display of your own with
+# XRUN=env DISPLAY=:N. Stop it with Ctrl+C.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 PORT=${PORT:-8080}
@@ -14,4 +15,4 @@ CONFIG=src/bin/Debug/net48/MAXState.exe.config
 sed -i -e "s#https://stat.maxnet.ru/cgi-bin/#http://127.0.0.1:$PORT/cgi-bin/#" \
        -e "s#http://www.melrilin.ru/MAXState/#http://127.0.0.1:$PORT/MAXState/#" \
        -e "s#<value>http://www.melrilin.ru</value>#<value>http://127.0.0.1:$PORT/probe</value>#" "$CONFIG"
-MONO_IOMAP=all xvfb-run -a -s "-screen 0 1024x768x24" sh -c '(command -v trayer >/dev/null && trayer &) ; mono src/bin/Debug/net48/MAXState.exe'
+MONO_IOMAP=all ${XRUN:-xvfb-run -a -s "-screen 0 1024x768x24"} sh -c '(command -v trayer >/dev/null && trayer &) ; mono src/bin/Debug/net48/MAXState.exe'

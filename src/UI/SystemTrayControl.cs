@@ -39,6 +39,11 @@ namespace Obritix.MAXState.UI
 
         private NotifyIcon _niMain;
         private bool _autoUpdateExecuted;
+        /// <summary>
+        /// The tray icon's own thread: Mono paints a balloon only when it is shown from there,
+        /// and the notifications that show balloons come from worker threads.
+        /// </summary>
+        private SynchronizationContext _uiContext = new WindowsFormsSynchronizationContext();
 
         public SystemTrayControl()
         {
@@ -243,6 +248,11 @@ namespace Obritix.MAXState.UI
             }
         }
 
+        private void ShowBalloonTip(int timeout)
+        {
+            _uiContext.Post(state => { if (_niMain != null) _niMain.ShowBalloonTip(timeout); }, null);
+        }
+
         private void NotifyIcon_DoubleClick(object sender, EventArgs e)
         {
             ShowStateForm();
@@ -322,7 +332,7 @@ namespace Obritix.MAXState.UI
                     // Runs on a pool thread; only balloon text is set and the balloon is shown,
                     // with failures logged and not reported.
                     _niMain.BalloonTipText = string.Format(Obritix.MAXState.Properties.Resources.sFmtUpdateAvailable, availVersion, Program.Updater.CurrentVersion);
-                    _niMain.ShowBalloonTip(30 * 1000);
+                    ShowBalloonTip(30 * 1000);
                 }
             }
             catch (MAXStateException e)
@@ -346,7 +356,7 @@ namespace Obritix.MAXState.UI
             
             if (e.PropertyName == "Refresh" && Program.Config.ShowRefreshBalloon)
             {
-                _niMain.ShowBalloonTip(10);
+                ShowBalloonTip(10);
             }
             MethodInvoker monitorAction = () =>
             {
@@ -375,7 +385,7 @@ namespace Obritix.MAXState.UI
                 // text.
                 var cultureUi = Obritix.MAXState.Properties.Resources.Culture ?? CultureInfo.GetCultureInfo("ru-RU");
                 _niMain.BalloonTipText = string.Format(Obritix.MAXState.Properties.Resources.sFmtAccessChanged, _accessStateText[(int)Program.Manager.State].ToLower(cultureUi));
-                _niMain.ShowBalloonTip(10);
+                ShowBalloonTip(10);
             }
             // Updated on every notification so the next call compares against this state.
             _oldState = Program.Manager.State;
