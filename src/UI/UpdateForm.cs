@@ -120,6 +120,12 @@ namespace Obritix.MAXState.UI
               bgwUpdate.CancelAsync();
               _updater.Abort();
             }
+            else
+            {
+                // The updater outlives this form, so its events must not reach the closed form.
+                _updater.DownloadProgressChanged -= DownloadProgressChanged;
+                _updater.SetupStarted -= SetupStarted;
+            }
         }
     }
 }

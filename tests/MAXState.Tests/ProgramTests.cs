@@ -45,3 +45,18 @@ namespace MAXState.Tests
         }
     }
 }
+
+namespace MAXState.Tests
+{
+    /// <summary>
+    /// Runs ProgramTests last: under Mono the exit event's Application.Exit leaves its pool thread
+    /// with a quit pending, which would end the next dialog shown on that thread by another test.
+    /// </summary>
+    public class ProgramTestsLast : Xunit.ITestCollectionOrderer
+    {
+        public System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> OrderTestCollections(System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> collections)
+        {
+            return System.Linq.Enumerable.OrderBy(collections, c => c.DisplayName.EndsWith("." + nameof(ProgramTests)) ? 1 : 0);
+        }
+    }
+}

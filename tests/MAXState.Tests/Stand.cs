@@ -15,6 +15,7 @@ using Obritix.MAXState.Services.BussinessObjects;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("MAXState.Tests.ProgramTestsLast", "MAXState.Tests")]
 
 namespace MAXState.Tests
 {
@@ -96,10 +97,15 @@ namespace MAXState.Tests
             return true;
         }
 
+        private static System.Windows.Forms.Timer _answer;
+
         /// <summary>Answers the next form of this type that opens on this thread, as a user would.</summary>
         public static void Answer<TForm>(Action<TForm> answer) where TForm : Form
         {
-            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            // An answer left waiting by an earlier test must not answer this test's form.
+            if (_answer != null)
+                _answer.Stop();
+            var timer = _answer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (sender, e) =>
             {
                 var form = Application.OpenForms.OfType<TForm>().FirstOrDefault(f => f.Visible);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Windows.Forms;
 using Microsoft.Win32;
 using Obritix.MAXState;
 using Obritix.MAXState.Properties;
@@ -59,6 +60,25 @@ namespace MAXState.Tests
 
             Stand.Stub.Data.Element("Publish").SetAttributeValue("version", "next");
             Assert.Throws<MAXStateException>(() => updater.IsAvailable(out available));
+        }
+
+        [Fact]
+        public void UpdateForm_ChecksAgainWithTheSameUpdater()
+        {
+            var updater = new AppUpdater(new UpdateServiceProvider(), new Version(1, 0, 0, 0));
+            var comments = new string[2];
+            for (var i = 0; i < comments.Length; i++)
+            {
+                using (var form = new UpdateForm(updater))
+                {
+                    form.Show();
+                    // Done when the setup has started, or when starting it failed and the form says why.
+                    Assert.True(Stand.Until(() => form.DialogResult == DialogResult.OK || Stand.Text(form, "btnCancel") == Resources.sClose));
+                    comments[i] = Stand.Text(form, "lbComment");
+                    form.Close();
+                }
+            }
+            Assert.Equal(comments[0], comments[1]);
         }
 
         [Fact]
