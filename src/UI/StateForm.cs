@@ -96,13 +96,7 @@ namespace Obritix.MAXState.UI
                 lbOutgoingTrafficValue.Text = FormatTraffic(subnet.OutgoingTraffic);
             }
 
-            // As in the tray: the access state while connected, the connection state otherwise.
-            if (manager.Connection != StateManager.ConnectionState.Connected)
-                lbAccessState.Text = SystemTrayControl._connectionStateStateText[(int)manager.Connection];
-            else if (manager.State == StateManager.AccessState.Undefined)
-                lbAccessState.Text = Resources.sAccessDetecting;
-            else
-                lbAccessState.Text = SystemTrayControl._accessStateText[(int)manager.State];
+            lbAccessState.Text = SystemTrayControl.AccessText();
             pbAccessState.Image = _accessStateImage[(int)manager.State];
         }
 

@@ -18,8 +18,8 @@ namespace Obritix.MAXState.UI
         /// These three arrays are indexed by casting the AccessState or ConnectionState value to
         /// int, so their order must match the enum order and each needs one entry per member.
         /// </summary>
-        internal static readonly string[] _accessStateText = new[] { Properties.Resources.sAccessUndefined, Properties.Resources.sAccessEnabled, Properties.Resources.sAccessDisabled, Properties.Resources.sAccesssEnabling, Properties.Resources.sAccesssDisabling };
-        internal static readonly string[] _connectionStateStateText = new[] { Properties.Resources.sConnStateUndefined, Properties.Resources.sConStateConnected, Properties.Resources.sConnStateDisconnected, Properties.Resources.sConnStateConnecting, Properties.Resources.sConnStateDisconnecting };
+        private static readonly string[] _accessStateText = new[] { Properties.Resources.sAccessUndefined, Properties.Resources.sAccessEnabled, Properties.Resources.sAccessDisabled, Properties.Resources.sAccesssEnabling, Properties.Resources.sAccesssDisabling };
+        private static readonly string[] _connectionStateStateText = new[] { Properties.Resources.sConnStateUndefined, Properties.Resources.sConStateConnected, Properties.Resources.sConnStateDisconnected, Properties.Resources.sConnStateConnecting, Properties.Resources.sConnStateDisconnecting };
         /// <summary>
         /// Enabling and Disabling share the same transition icon.
         /// </summary>
@@ -258,11 +258,11 @@ namespace Obritix.MAXState.UI
             ShowStateForm();
         }
 
-        private void SetTipText()
+        /// <summary>
+        /// The state text that the tray and the state window show.
+        /// </summary>
+        internal static string AccessText()
         {
-            var info = Program.Manager.AccountInfo;
-            // With no account info yet, the balance line is left empty and not formatted.
-            var balanceText = Program.Manager.AccountInfo == null? "": string.Format(Obritix.MAXState.Properties.Resources.sFmtBalance, info.Balance.Current) + "\n";
             String accessText;
             // While connected, the access state is shown, with Undefined reported as detection in
             // progress; otherwise the connection state text is shown.
@@ -281,6 +281,15 @@ namespace Obritix.MAXState.UI
             {
                 accessText = _connectionStateStateText[(int)Program.Manager.Connection];
             }
+            return accessText;
+        }
+
+        private void SetTipText()
+        {
+            var info = Program.Manager.AccountInfo;
+            // With no account info yet, the balance line is left empty and not formatted.
+            var balanceText = Program.Manager.AccountInfo == null? "": string.Format(Obritix.MAXState.Properties.Resources.sFmtBalance, info.Balance.Current) + "\n";
+            var accessText = AccessText();
 
             var balloonTip = "";
             var tsiText = "";
