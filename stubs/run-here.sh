@@ -12,7 +12,7 @@ mono stubs/MaxServer/bin/Debug/net48/MaxServer.exe "$PORT" &
 SERVER=$!
 trap 'kill $SERVER' EXIT
 CONFIG=src/bin/Debug/net48/MAXState.exe.config
-sed -i -e "s#https://stat.maxnet.ru/cgi-bin/#http://127.0.0.1:$PORT/cgi-bin/#" \
-       -e "s#http://www.melrilin.ru/MAXState/#http://127.0.0.1:$PORT/MAXState/#" \
-       -e "s#<value>http://www.melrilin.ru</value>#<value>http://127.0.0.1:$PORT/probe</value>#" "$CONFIG"
+sed -i -e "s#<value>[^<]*/cgi-bin/#<value>http://127.0.0.1:$PORT/cgi-bin/#" \
+       -e "s#<value>[^<]*/MAXState/publish.xml<#<value>http://127.0.0.1:$PORT/MAXState/publish.xml<#" \
+       -e "s#<value>\(http://www.melrilin.ru\|[^<]*/probe\)<#<value>http://127.0.0.1:$PORT/probe<#" "$CONFIG"
 MONO_IOMAP=all ${XRUN:-xvfb-run -a -s "-screen 0 1024x768x24"} sh -c '(command -v trayer >/dev/null && trayer &) ; mono src/bin/Debug/net48/MAXState.exe'
