@@ -39,21 +39,11 @@ namespace Obritix.MAXState.UI
             lbExternalTraffic.Text = Resources.sExternalTraffic;
             lbOutgoingTraffic.Text = Resources.sOutgoingTraffic;
 
-            Program.Manager.PropertyChanged += Manager_PropertyChanged;
-            Program.SubnetChanged += SubnetChanged;
+            Program.Manager.PropertyChanged += StateChanged;
+            Program.SubnetChanged += StateChanged;
         }
 
-        private void Manager_PropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            UpdateStateAsync();
-        }
-
-        private void SubnetChanged(object sender, EventArgs e)
-        {
-            UpdateStateAsync();
-        }
-
-        private void UpdateStateAsync()
+        private void StateChanged(object sender, EventArgs e)
         {
             // Notifications come from worker threads; the window is updated on its own thread
             // once it has a handle, and on Load before that.

@@ -71,7 +71,8 @@ namespace MaxServer
             {
                 var path = context.Request.Url.AbsolutePath;
                 var ip = context.Request.RemoteEndPoint.Address;
-                var publish = _data.Element("Publish");
+                var setup = (string)_data.Element("Publish").Attribute("setup");
+                var setupFile = Path.Combine(_dataDir, setup);
                 response.Headers["Date"] = DateTime.UtcNow.ToString("R", Inv);
                 lock (_data)
                 {
@@ -87,11 +88,11 @@ namespace MaxServer
                         Reply(response, "<html><body>probe</body></html>", "text/html", Encoding.UTF8);
                     }
                     else if (path == "/MAXState/publish.xml")
-                        Reply(response, new XElement("MAXState", new XElement("Version", (string)publish.Attribute("version")),
-                            new XElement("Url", BaseUrl + "MAXState/" + (string)publish.Attribute("setup"))).ToString(), "text/xml", Encoding.UTF8);
-                    else if (path == "/MAXState/" + (string)publish.Attribute("setup") && File.Exists(Path.Combine(_dataDir, path.Substring(10))))
+                        Reply(response, new XElement("MAXState", new XElement("Version", (string)_data.Element("Publish").Attribute("version")),
+                            new XElement("Url", BaseUrl + "MAXState/" + setup)).ToString(), "text/xml", Encoding.UTF8);
+                    else if (path == "/MAXState/" + setup && File.Exists(setupFile))
                     {
-                        var bytes = File.ReadAllBytes(Path.Combine(_dataDir, path.Substring(10)));
+                        var bytes = File.ReadAllBytes(setupFile);
                         response.ContentType = "application/octet-stream";
                         response.ContentLength64 = bytes.Length;
                         response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -162,9 +163,9 @@ namespace MaxServer
             return LoginPage(null);
         }
 
-        private static string Page(string body)
+        private static string Page(string title, string body)
         {
-            return "<html><head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=koi8-r\"><title>Статистика</title></head><body>\n"
+            return "<html><head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=koi8-r\"><title>" + title + "</title></head><body>\n"
                 + body + "</body></html>\n";
         }
 
@@ -180,7 +181,7 @@ namespace MaxServer
             sb.Append("</table></form>\n");
             if (reason != null)
                 sb.AppendFormat("<table><tr><td bgcolor=\"#efefef\">Ошибка</td><td>{0}</td></tr></table>\n", reason);
-            return Page(sb.ToString());
+            return Page("Статистика", sb.ToString());
         }
 
         private string StatisticsPage(HttpListenerResponse response, string sid)
@@ -213,7 +214,7 @@ namespace MaxServer
                 sb.Append("<tr><td>Настройки | Детализация</td></tr>\n");
             }
             sb.Append("</table>\n");
-            return Page(sb.ToString());
+            return Page("Статистика", sb.ToString());
         }
 
         /// <summary>The subnet of any account whose address space holds the address.</summary>
@@ -243,19 +244,19 @@ namespace MaxServer
 
         private string AccessPage(Dictionary<string, string> form, IPAddress ip)
         {
-            var body = "<html><head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=koi8-r\"><title>Управление доступом</title></head><body>\n{0}</body></html>\n";
+            const string title = "Управление доступом";
             if (Field(form, "password") != (string)_data.Attribute("accessPassword"))
-                return string.Format(body, "<p class=\"error\">Неверный пароль</p>\n");
+                return Page(title, "<p class=\"error\">Неверный пароль</p>\n");
             var subnet = FindSubnet(ip);
             var action = Field(form, "action");
             if (action == "enable" || action == "disable")
             {
                 if (subnet == null)
-                    return string.Format(body, "<p class=\"error\">Адрес " + ip + " не входит ни в одну подсеть</p>\n");
+                    return Page(title, "<p class=\"error\">Адрес " + ip + " не входит ни в одну подсеть</p>\n");
                 subnet.SetAttributeValue("access", action == "enable" ? "true" : "false");
             }
             var enabled = subnet != null && (string)subnet.Attribute("access") == "true";
-            return string.Format(body, "<p>Ваш IP-адрес: <b>" + ip + "</b></p>\n<p>Доступ в Интернет: <b>" + (enabled ? "открыт" : "закрыт") + "</b></p>\n");
+            return Page(title, "<p>Ваш IP-адрес: <b>" + ip + "</b></p>\n<p>Доступ в Интернет: <b>" + (enabled ? "открыт" : "закрыт") + "</b></p>\n");
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using Obritix.MAXState;
 using Obritix.MAXState.Services;
 using Xunit;
 
@@ -34,9 +35,9 @@ namespace MAXState.Tests
         [Fact]
         public void AccountPage_OfAnotherAccount_OrWithAWholeBalance_IsRefused()
         {
-            var other = Assert.Throws<MAXStateException>(() => new AccountWebService(new Page { Content = Statistics("1002", "1.00 Рублей") }, 1001, Stand.Secure("x"), null));
+            var other = Assert.Throws<MAXStateException>(() => new AccountWebService(new Page { Content = Statistics("1002", "1.00 Рублей") }, 1001, Utils.ToSecureString("x"), null));
             Assert.Contains("accountId does not match", other.Message);
-            var whole = Assert.Throws<MAXStateException>(() => new AccountWebService(new Page { Content = Statistics("1001", "100 Рублей") }, 1001, Stand.Secure("x"), null));
+            var whole = Assert.Throws<MAXStateException>(() => new AccountWebService(new Page { Content = Statistics("1001", "100 Рублей") }, 1001, Utils.ToSecureString("x"), null));
             Assert.Contains("balance", whole.Message);
         }
 
@@ -44,7 +45,7 @@ namespace MAXState.Tests
         public void AccessPage_WithoutTheIP_IsRefused()
         {
             var page = new Page { Content = "<html><body><p>Доступ в Интернет: <b>открыт</b></p></body></html>" };
-            Assert.Throws<MAXStateException>(() => new AccessWebService(page, Stand.Secure("x")));
+            Assert.Throws<MAXStateException>(() => new AccessWebService(page, Utils.ToSecureString("x")));
         }
     }
 }

@@ -30,7 +30,7 @@ namespace MAXState.Tests
 
         private void Connect(string accountPassword = "secret1", string accessPassword = "access1", uint period = 600)
         {
-            _manager.Connect(1001, Stand.Secure(accountPassword), Stand.Secure(accessPassword), period);
+            _manager.Connect(1001, Utils.ToSecureString(accountPassword), Utils.ToSecureString(accessPassword), period);
         }
 
         [Fact]
@@ -73,7 +73,7 @@ namespace MAXState.Tests
         [Fact]
         public void Connect_AccountWithoutSubnets_ReadsNegativeBalance()
         {
-            _manager.Connect(2002, Stand.Secure("secret2"), Stand.Secure("access1"), 600);
+            _manager.Connect(2002, Utils.ToSecureString("secret2"), Utils.ToSecureString("access1"), 600);
             Assert.Equal(-12.5, _manager.AccountInfo.Balance.Current);
             Assert.Empty(_manager.AccountInfo.Direct);
             Assert.False(_manager.CanControlAccess);

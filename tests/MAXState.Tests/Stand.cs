@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Security;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -54,11 +53,6 @@ namespace MAXState.Tests
         public static XElement Subnet(string name)
         {
             return Stub.Data.Descendants("Subnet").First(s => (string)s.Attribute("name") == name);
-        }
-
-        public static SecureString Secure(string text)
-        {
-            return Utils.ToSecureString(text);
         }
 
         public static StateManager NewManager(SessionObject session = null)
