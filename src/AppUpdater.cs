@@ -66,8 +66,19 @@ namespace Obritix.MAXState
             key.DeleteValue(cRegValueName, false);
             key.Close();
 
-            if (fileName != String.Empty && File.Exists(fileName))
-                File.Delete(fileName);
+            try
+            {
+                if (fileName != String.Empty && File.Exists(fileName))
+                    File.Delete(fileName);
+            }
+            catch (IOException err)
+            {
+                Logger.Warn(err.Message);
+            }
+            catch (UnauthorizedAccessException err)
+            {
+                Logger.Warn(err.Message);
+            }
         }
 
         /// <summary>
@@ -115,7 +126,7 @@ namespace Obritix.MAXState
 
             _client.DownloadProgressChanged += OnDownloadProgressChanged;
             _client.DownloadFileCompleted += OnDownloadFileCompleted;
-            _client.DownloadFile(service.Info.Url, setupPath);
+            _client.DownloadFileTaskAsync(service.Info.Url, setupPath).GetAwaiter().GetResult();
 
             try
             {

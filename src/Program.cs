@@ -276,7 +276,7 @@ namespace Obritix.MAXState
 
         private static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
         {
-            Logger.Error(e);
+            Logger.Error(e.Exception);
             ShowError(null, e.Exception.Message);
             Application.Exit();
         }

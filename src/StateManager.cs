@@ -247,11 +247,11 @@ namespace Obritix.MAXState
 		public void ControlSaveState(bool enable, string directory)
 		{
 			Logger.InfoFormat("ControlSaveState - {0}, {1}", enable, directory);
-			if (!Directory.Exists(directory))
-			{
-				Directory.CreateDirectory(directory);
-			}
 			_saveStateDir = String.Format(directory, DateTime.Now);
+			if (!Directory.Exists(_saveStateDir))
+			{
+				Directory.CreateDirectory(_saveStateDir);
+			}
 			_enableSaveState = enable;
 		}
 
@@ -319,12 +319,17 @@ namespace Obritix.MAXState
 			}
 			finally
 			{
-				CheckState();
-				Refresh();
-				if (_connection == ConnectionState.Connected)
-					StartRefresh();
-
-				Monitor.Exit(_syncObj);
+				try
+				{
+					CheckState();
+					Refresh();
+					if (_connection == ConnectionState.Connected)
+						StartRefresh();
+				}
+				finally
+				{
+					Monitor.Exit(_syncObj);
+				}
 			}
 			Logger.Debug("<ControlAccess");
 		}
@@ -543,10 +548,10 @@ namespace Obritix.MAXState
 		public void Refresh()
 		{
 			Logger.Debug(">Refresh");
-			
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(_syncObj);
+				Monitor.Enter(_syncObj, ref lockTaken);
 				if (Connection != ConnectionState.Connected)
 				{
 					Logger.Debug("Not connected.");
@@ -580,7 +585,8 @@ namespace Obritix.MAXState
 			finally
 			{
 				Logger.Debug("<Refresh");
-				Monitor.Exit(_syncObj);
+				if (lockTaken)
+					Monitor.Exit(_syncObj);
 			}
 		}
 

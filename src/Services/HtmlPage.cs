@@ -72,7 +72,8 @@ namespace Obritix.MAXState.Services
             var sb = new StringBuilder();
             foreach (string key in data.Keys)
             {
-                sb.AppendFormat("{0}={1}&", key, data[key]);
+                var value = _encoding.GetBytes(data[key]);
+                sb.AppendFormat("{0}={1}&", key, Encoding.ASCII.GetString(WebUtility.UrlEncodeToBytes(value, 0, value.Length)));
             }
             var buffer = _encoding.GetBytes(sb.ToString());
 
@@ -141,7 +142,8 @@ namespace Obritix.MAXState.Services
             var request = (HttpWebRequest)WebRequest.Create(page);
             request.Proxy = _GetProxy(request.RequestUri);
             request.Timeout = millisecondsTimeout;
-            return _DetectEncoding(request.GetResponse().GetResponseStream());
+            using (var response = request.GetResponse())
+                return _DetectEncoding(response.GetResponseStream());
         }
 
         private bool _CertChecker( Object sender, X509Certificate certificate,
@@ -201,10 +203,10 @@ namespace Obritix.MAXState.Services
 
         private void _ParseCookie(Uri page, string cookiesHeader)
         {
-            _cookies = new CookieCollection();
-
             if (cookiesHeader == null)
                 return;
+
+            _cookies = new CookieCollection();
 
             foreach (string cookieHeader in cookiesHeader.Split(','))
             {

@@ -101,6 +101,10 @@ namespace MaxServer
                         response.StatusCode = 404;
                 }
             }
+            catch (IOException)
+            {
+                // The client went away mid-answer, as a cancelled update download does.
+            }
             finally
             {
                 response.Close();
@@ -115,7 +119,7 @@ namespace MaxServer
             response.OutputStream.Write(bytes, 0, bytes.Length);
         }
 
-        /// <summary>Form fields of a POST, sent as name=value pairs joined with '&amp;' in koi8-r.</summary>
+        /// <summary>Form fields of a POST, sent URL-encoded in koi8-r as name=value pairs joined with '&amp;'.</summary>
         private static Dictionary<string, string> ReadForm(HttpListenerRequest request)
         {
             var form = new Dictionary<string, string>();
@@ -127,10 +131,16 @@ namespace MaxServer
                 {
                     var i = pair.IndexOf('=');
                     if (i > 0)
-                        form[pair.Substring(0, i)] = pair.Substring(i + 1);
+                        form[Decode(pair.Substring(0, i))] = Decode(pair.Substring(i + 1));
                 }
             }
             return form;
+        }
+
+        private static string Decode(string text)
+        {
+            var bytes = Koi8.GetBytes(text);
+            return Koi8.GetString(WebUtility.UrlDecodeToBytes(bytes, 0, bytes.Length));
         }
 
         private static string Field(Dictionary<string, string> form, string name)

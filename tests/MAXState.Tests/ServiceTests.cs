@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Threading;
+using MaxServer;
 using Obritix.MAXState;
 using Obritix.MAXState.Services;
 using Obritix.MAXState.Services.BussinessObjects;
@@ -61,13 +63,19 @@ namespace MAXState.Tests
         }
 
         [Fact]
-        public void Connect_WrongPasswords_FailWithThePageReason()
+        public void Connect_WrongPasswords_FailWithThePageReason_AndAnyCharacterPasses()
         {
             var account = Assert.Throws<MAXStateException>(() => Connect(accountPassword: "wrong"));
             Assert.Contains("Неверный номер договора или пароль", account.Message);
             _manager.Disconnect();
             var access = Assert.Throws<MAXStateException>(() => Connect(accessPassword: "wrong"));
             Assert.Contains("Неверный пароль", access.Message);
+            _manager.Disconnect();
+
+            // The form is URL-encoded, so a password keeps its letters, '&', '+', '=' and spaces.
+            Stand.Stub.Data.Element("Account").SetAttributeValue("password", "пароль&+ =1");
+            Connect(accountPassword: "пароль&+ =1");
+            Assert.Equal(StateManager.ConnectionState.Connected, _manager.Connection);
         }
 
         [Fact]
@@ -96,6 +104,13 @@ namespace MAXState.Tests
             Connect();
             Assert.Equal(StateManager.ConnectionState.Connected, _manager.Connection);
             Assert.NotEqual("unknown", _manager.Session.Id);
+
+            // An answer without Set-Cookie keeps the session cookie for the next request.
+            var page = new HtmlPage(Encoding.GetEncoding("koi8-r"));
+            var index = new Uri(Stand.Stub.AccountUrl);
+            page.Post(index, new Dictionary<string, string> { { "username", "1001" }, { "password", "secret1" }, { "action", "login" } }, 10000);
+            page.Get(new Uri(Stand.Stub.ProbeUrl), 10000);
+            Assert.DoesNotContain(ServiceStub.SessionExpiredText, page.Post(index, new Dictionary<string, string> { { "action", "reload" } }, 10000));
         }
 
         [Fact]
@@ -116,6 +131,19 @@ namespace MAXState.Tests
             lock (states)
                 Assert.Equal(new[] { StateManager.AccessState.Disabling, StateManager.AccessState.Disabled, StateManager.AccessState.Enabling, StateManager.AccessState.Enabled },
                     states.Distinct().ToArray());
+        }
+
+        [Fact]
+        public void ControlAccess_ThatFailsToWriteTheLog_ReleasesTheLock()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "MAXState-" + Guid.NewGuid().ToString("N"));
+            _manager.ControlSaveState(true, dir);
+            Connect();
+            Directory.Delete(dir, true);
+            Assert.ThrowsAny<IOException>(() => _manager.ControlAccess(false));
+            var other = new Thread(_manager.Disconnect) { IsBackground = true };
+            other.Start();
+            Assert.True(other.Join(10000));
         }
 
         [Fact]
@@ -164,6 +192,11 @@ namespace MAXState.Tests
             // A total replaces internal traffic, and missing outgoing traffic is written as 0.
             Assert.EndsWith(string.Format("\tNET-1001\t{0:F2}\t{1:F2}\t{2:F2}", 130.5, 306.0, 55.1), lines[1]);
             Assert.EndsWith(string.Format("\tNET-1001-B\t{0:F2}\t{1:F2}\t{2:F2}", 42.0, 30.0, 0.0), lines[2]);
+
+            // A format item in the directory is filled with the current time, and that directory is created.
+            _manager.ControlSaveState(true, Path.Combine(dir, "{0:yyyy}"));
+            _manager.Refresh();
+            Assert.True(File.Exists(Path.Combine(dir, DateTime.Now.Year.ToString(), Path.GetFileName(file))));
             Directory.Delete(dir, true);
         }
     }

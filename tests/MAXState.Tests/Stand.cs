@@ -47,6 +47,7 @@ namespace MAXState.Tests
             Stub.Data.SetAttributeValue("sessionSeconds", 1800);
             Subnet("NET-1001").SetAttributeValue("access", "true");
             Stub.Data.Element("Account").SetAttributeValue("balance", "150.25");
+            Stub.Data.Element("Account").SetAttributeValue("password", "secret1");
             Stub.Data.Element("Publish").SetAttributeValue("version", "1.1.0.0");
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -32,7 +33,11 @@ namespace MAXState.Tests
             Assert.Equal(new Version(1, 1, 0, 0), available);
 
             var started = false;
+            var progress = 0;
+            AsyncCompletedEventArgs completed = null;
             updater.SetupStarted += (s, e) => started = true;
+            updater.DownloadProgressChanged += (s, e) => progress = Math.Max(progress, e.ProgressPercentage);
+            updater.DownloadCompleted += (s, e) => completed = e;
             try
             {
                 updater.Update();
@@ -43,6 +48,8 @@ namespace MAXState.Tests
             }
             var setup = Path.Combine(Path.GetTempPath(), "MAXStateSetup.msi");
             Assert.True(started);
+            Assert.True(completed != null && completed.Error == null && !completed.Cancelled);
+            Assert.True(Stand.Until(() => progress == 100));
             Assert.Equal(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MAXStateSetup.msi")), File.ReadAllBytes(setup));
             using (var key = Registry.CurrentUser.OpenSubKey(@"Software\MelriLin Systems\MAXState"))
                 Assert.Equal(setup, key.GetValue("UpdateFilePath"));
