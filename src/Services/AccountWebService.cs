@@ -113,15 +113,15 @@ namespace Obritix.MAXState.Services
 			this._session = session == null ? new SessionObject(string.Empty, DateTime.MinValue) : session;
 			this._accountId = accountId;
 			this._password = password;
-			string cookieVaue;
+			string cookieValue;
 			// A saved session is reused only if it has an id and has not expired; the cookie
 			// rebuilt here has the same "sid&id&login&account" shape that _regexSessionId later
 			// reads back.
 			if (_session.Expires > DateTime.Now && _session.Id != string.Empty)
 			{
 				Logger.Info("Session not expired, refresh info.");
-				cookieVaue = "sid&" + _session.Id + "&login&" + accountId;
-				Cookie cookie = new Cookie(cSessionCookieName, cookieVaue, "/cgi-bin/", _uriIndex.Host);
+				cookieValue = "sid&" + _session.Id + "&login&" + accountId;
+				Cookie cookie = new Cookie(cSessionCookieName, cookieValue, "/cgi-bin/", _uriIndex.Host);
 				this._servicePage.Cookies.Add(cookie);
 				try
 				{
@@ -222,7 +222,6 @@ namespace Obritix.MAXState.Services
 				string loginFailValue = "?";
 				if (nodeIterator.Count > 0 && nodeIterator.MoveNext())
 				{
-					string loginFailTitle = nodeIterator.Current.TypedValue.ToString();
 					docNav.MoveTo(nodeIterator.Current);
 					docNav.MoveToParent();
 					docNav.MoveToParent();
@@ -310,10 +309,10 @@ namespace Obritix.MAXState.Services
 						{
 							string addresses = node.SelectSingleNode(_xpSubnetAddress).InnerXml;
 							addressSpace = new List<SubnetAddress>();
-							string[] addresses1 = addresses.Split(new string[] { "<br />" }, StringSplitOptions.RemoveEmptyEntries);
-							foreach (var address1 in addresses1)
+							string[] addressLines = addresses.Split(new string[] { "<br />" }, StringSplitOptions.RemoveEmptyEntries);
+							foreach (var addressLine in addressLines)
 							{
-								string[] adr = address1.Split('/', ' ');
+								string[] adr = addressLine.Split('/', ' ');
 								if (adr.Length >= 2)
 								{
 									addressSpace.Add(new SubnetAddress(IPAddress.Parse(adr[0]), Utils.MaskToIPAddress(byte.Parse(adr[1]))));
