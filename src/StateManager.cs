@@ -143,11 +143,11 @@ namespace Obritix.MAXState
 			get { return _state; }
 			private set
 			{
-				AccessState accessState = _state;
+				AccessState oldState = _state;
 				_state = value;
-				if (accessState != _state)
+				if (oldState != _state)
 				{
-					Logger.InfoFormat("AccessState changed: {0} -> {1}", accessState, _state);
+					Logger.InfoFormat("AccessState changed: {0} -> {1}", oldState, _state);
 				}
 				OnPropertyChanged("State");
 			}
@@ -161,11 +161,11 @@ namespace Obritix.MAXState
 			}
 			private set
 			{
-				ConnectionState state = _connection;
+				ConnectionState oldState = _connection;
 				_connection = value;
-				if (state != _connection)
+				if (oldState != _connection)
 				{
-					Logger.InfoFormat("Connection changed: {0} -> {1}", state, _connection);
+					Logger.InfoFormat("Connection changed: {0} -> {1}", oldState, _connection);
 				}
 				OnPropertyChanged("Connection");
 			}
@@ -683,12 +683,12 @@ namespace Obritix.MAXState
 				}
 
 				TimeSpan elapsed = DateTime.Now - start;
-				// With -1 the loop never ends here; otherwise it stops once the elapsed time
-				// reaches the timeout, checked only after a full poll wait.
-				if (millisecondsTimeout != -1 && elapsed.TotalMilliseconds < millisecondsTimeout)
+				// With Timeout.Infinite the loop never ends here; otherwise it stops once the elapsed
+				// time reaches the timeout, checked only after a full poll wait.
+				if (millisecondsTimeout != Timeout.Infinite && elapsed.TotalMilliseconds < millisecondsTimeout)
 					continue;
 
-				if (millisecondsTimeout != -1)
+				if (millisecondsTimeout != Timeout.Infinite)
 					break;
 			}
 
