@@ -19,7 +19,7 @@ namespace Obritix.MAXState.UI
         /// int, so their order must match the enum order and each needs one entry per member.
         /// </summary>
         private static readonly string[] _accessStateText = new[] { Properties.Resources.sAccessUndefined, Properties.Resources.sAccessEnabled, Properties.Resources.sAccessDisabled, Properties.Resources.sAccesssEnabling, Properties.Resources.sAccesssDisabling };
-        private static readonly string[] _connectionStateStateText = new[] { Properties.Resources.sConnStateUndefined, Properties.Resources.sConStateConnected, Properties.Resources.sConnStateDisconnected, Properties.Resources.sConnStateConnecting, Properties.Resources.sConnStateDisconnecting };
+        private static readonly string[] _connectionStateText = new[] { Properties.Resources.sConnStateUndefined, Properties.Resources.sConStateConnected, Properties.Resources.sConnStateDisconnected, Properties.Resources.sConnStateConnecting, Properties.Resources.sConnStateDisconnecting };
         /// <summary>
         /// Enabling and Disabling share the same transition icon.
         /// </summary>
@@ -279,7 +279,7 @@ namespace Obritix.MAXState.UI
             }
             else
             {
-                accessText = _connectionStateStateText[(int)Program.Manager.Connection];
+                accessText = _connectionStateText[(int)Program.Manager.Connection];
             }
             return accessText;
         }
