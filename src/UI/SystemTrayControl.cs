@@ -40,8 +40,9 @@ namespace Obritix.MAXState.UI
         private NotifyIcon _niMain;
         private bool _autoUpdateExecuted;
         /// <summary>
-        /// The tray icon's own thread: Mono paints a balloon only when it is shown from there,
-        /// and the notifications that show balloons come from worker threads.
+        /// The tray icon's own thread: Mono paints a balloon only when it is shown from there, and
+        /// each change of the icon's Icon or Text rebuilds the bitmap that this thread paints, so
+        /// both are set only there; the notifications that make these changes come from worker threads.
         /// </summary>
         private SynchronizationContext _uiContext = new WindowsFormsSynchronizationContext();
 
@@ -321,12 +322,12 @@ namespace Obritix.MAXState.UI
                 }
             }
 
-            _niMain.Icon = _accessStateIcon[(int)Program.Manager.State];
+            var icon = _accessStateIcon[(int)Program.Manager.State];
             _niMain.BalloonTipText = balanceText + balloonTip + accessText;
             var tipText = Application.ProductName + "\n" + balanceText + tsiText + accessText;
             // NotifyIcon.Text rejects strings of 64 or more characters, so the tooltip is cut to
             // 63, e.g. a 70-character text keeps its first 63.
-            _niMain.Text = tipText.Length > 63? tipText.Substring(0, 63): tipText;
+            _uiContext.Post(state => { if (_niMain != null) { _niMain.Icon = icon; _niMain.Text = tipText.Length > 63? tipText.Substring(0, 63): tipText; } }, null);
         }
 
         private void CheckUpdateProc(Object state)
